@@ -1,0 +1,9 @@
+/*
+ * Base of every captured or built frame.
+ */
+namespace Calmelia.CanSnifferModel
+{
+    public class FrameLLC
+    {
+    }
+}
