@@ -47,9 +47,10 @@ namespace Calmelia.CanSnifferFormula
             while (queue.Any())
                 queue.TryDequeue(out currentModule);
             // Input value i is copied to intermediate variable i, so the intermediate list must
-            // follow the order of the input variables and be at least as long. Non-double values
-            // are skipped and keep the last copied value.
-            for (int i = 0; i < currentModule.InputUserVariables.Count; i++)
+            // follow the order of the input variables. It is empty when there is no output
+            // variable, and then nothing is copied. Non-double values are skipped and keep the
+            // last copied value.
+            for (int i = 0; i < currentModule.IntermediateVariables.Count; i++)
             {
                 if (currentModule.InputUserVariables[i].Value is double)
                     currentModule.IntermediateVariables[i].Value = (double)currentModule.InputUserVariables[i].Value;
@@ -146,26 +147,27 @@ namespace Calmelia.CanSnifferFormula
                     if (item.StartBit >= 0 && item.EndBit >= 0 && item.StartBit <= item.EndBit)
                     {
                         int lastByteBitLenght;
-                        // When the bit range is not a whole number of bytes and the value has more
-                        // than one byte, the encoded string is cut to fit: the whole bytes plus
-                        // only the lowest bits of one extra byte.
-                        if ((lastByteBitLenght = (item.EndBit - item.StartBit + 1) % 8) != 0 && tmp.Length > 1)
+                        // When binary data gets a bit range that is not a whole number of bytes
+                        // and is shorter than the value, the encoded string is cut to fit: the
+                        // whole bytes plus only the lowest bits of the next byte. Hexadecimal data
+                        // is placed by character and never cut.
+                        if (numberSystem == NumberSystems.Binary && (lastByteBitLenght = (item.EndBit - item.StartBit + 1) % 8) != 0 && tmp.Length > (item.EndBit - item.StartBit + 1) / 8)
                         {
                             // Little-endian keeps the leading whole bytes and appends the low bits
-                            // of the last byte. Example: range 4..15 is 12 bits, and 12 / 8 = 1,
-                            // 12 % 8 = 4, so 8 characters are kept plus the last 4 bits of the
-                            // last byte's 8-bit form, which is "0101" for 0x05.
+                            // of the byte after them. Example: range 4..15 is 12 bits, and
+                            // 12 / 8 = 1, 12 % 8 = 4, so 8 characters are kept plus the last 4
+                            // bits of byte 1's 8-bit form, which is "0101" for 0x05.
                             if (item.Endian == EndianEnum.LittleEndian)
                             {
-                                string lastByteBinary = Convert.ToString(tmp[tmp.Length - 1], 2).PadLeft(8, '0');
+                                string lastByteBinary = Convert.ToString(tmp[(item.EndBit - item.StartBit + 1) / 8], 2).PadLeft(8, '0');
                                 tmpValueString = tmpValueString.Substring(0, 8 * ((item.EndBit - item.StartBit + 1) / 8)) + lastByteBinary.Substring(8 - lastByteBitLenght, lastByteBitLenght);
                             }
                             else
                             {
-                                // Big-endian puts the low bits of the first byte first, followed
-                                // by the whole bytes taken from after the first 8 characters.
-                                string firstByteBinary = Convert.ToString(tmp[0], 2).PadLeft(8, '0');
-                                tmpValueString = firstByteBinary.Substring(8 - lastByteBitLenght, lastByteBitLenght) + tmpValueString.Substring(8, 8 * ((item.EndBit - item.StartBit + 1) / 8));
+                                // Big-endian puts the low bits of the byte before the last whole
+                                // bytes first, followed by those whole bytes.
+                                string firstByteBinary = Convert.ToString(tmp[tmp.Length - 1 - (item.EndBit - item.StartBit + 1) / 8], 2).PadLeft(8, '0');
+                                tmpValueString = firstByteBinary.Substring(8 - lastByteBitLenght, lastByteBitLenght) + tmpValueString.Substring(8 * (tmp.Length - (item.EndBit - item.StartBit + 1) / 8), 8 * ((item.EndBit - item.StartBit + 1) / 8));
                             }
                         }
                         // Characters are copied one by one from StartBit. Positions past the end

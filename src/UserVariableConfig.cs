@@ -119,7 +119,7 @@ namespace Calmelia.CanSnifferFormula
         public VariableModes Mode
         {
             get { return this.variableType; }
-            set { this.variableType = value; NotifyPropertyChange("VariableType"); }
+            set { this.variableType = value; NotifyPropertyChange("Mode"); }
         }
         
         /// <summary>

@@ -18,13 +18,17 @@ namespace Calmelia.CanSnifferFormula.Tests
         }
 
         [Theory]
-        [InlineData("1A3", "xxxxxxxx", NumberSystems.Hexadecimal, EndianEnum.LittleEndian, 0, 15, 0x1234, new byte[] { 0x34, 0x12, 0x00, 0x00 })]
-        [InlineData("1A3", "xxxxxxxx", NumberSystems.Hexadecimal, EndianEnum.BigEndian, 0, 15, 0x1234, new byte[] { 0x12, 0x34, 0x00, 0x00 })]
-        [InlineData("110100011b", "xxxxxxxxxxxxxxxx", NumberSystems.Binary, EndianEnum.LittleEndian, 4, 15, 0xABC, new byte[] { 0x0B, 0xCA })]
-        [InlineData("110100011b", "1111xxxxxxxxxxxx", NumberSystems.Binary, EndianEnum.BigEndian, 4, 15, 0xABC, new byte[] { 0xFA, 0xBC })]
-        public void BuildsFrameFromTypedValueThroughOutputFormula(string header, string data, NumberSystems numberSystem, EndianEnum endian, int startBit, int endBit, int value, byte[] expected)
+        [InlineData("1A3", "xxxxxxxx", NumberSystems.Hexadecimal, EndianEnum.LittleEndian, UserVariableConfig.TypesEnum.UInt16, 0, 15, 0x1234, new byte[] { 0x34, 0x12, 0x00, 0x00 })]
+        [InlineData("1A3", "xxxxxxxx", NumberSystems.Hexadecimal, EndianEnum.BigEndian, UserVariableConfig.TypesEnum.UInt16, 0, 15, 0x1234, new byte[] { 0x12, 0x34, 0x00, 0x00 })]
+        [InlineData("1A3", "xxxxxxxx", NumberSystems.Hexadecimal, EndianEnum.LittleEndian, UserVariableConfig.TypesEnum.UInt16, 0, 3, 0x1234, new byte[] { 0x34, 0x12, 0x00, 0x00 })]
+        [InlineData("110100011b", "xxxxxxxxxxxxxxxx", NumberSystems.Binary, EndianEnum.LittleEndian, UserVariableConfig.TypesEnum.UInt16, 4, 15, 0xABC, new byte[] { 0x0B, 0xCA })]
+        [InlineData("110100011b", "1111xxxxxxxxxxxx", NumberSystems.Binary, EndianEnum.LittleEndian, UserVariableConfig.TypesEnum.UInt32, 4, 15, 0xABC, new byte[] { 0xFB, 0xCA })]
+        [InlineData("110100011b", "1111xxxxxxxxxxxx", NumberSystems.Binary, EndianEnum.BigEndian, UserVariableConfig.TypesEnum.UInt32, 4, 15, 0xABC, new byte[] { 0xFA, 0xBC })]
+        [InlineData("110100011b", "1111xxxxxxxxxxxx", NumberSystems.Binary, EndianEnum.LittleEndian, UserVariableConfig.TypesEnum.Byte, 4, 7, 5, new byte[] { 0xF5, 0x00 })]
+        public void BuildsFrameFromTypedValueThroughOutputFormula(string header, string data, NumberSystems numberSystem, EndianEnum endian, UserVariableConfig.TypesEnum type, int startBit, int endBit, int value, byte[] expected)
         {
             FormulaInputItem input = CreateTransmitInput(header, data, numberSystem, endian, startBit, endBit, "v*2+1");
+            input.UserVariablesConfig[1].Type = type;
             FormulaTransmitFrameCalculationItem item = new FormulaTransmitFrameCalculationItem(input);
             input.UserVariablesConfig[0].Value = (value - 1) / 2.0;
 
@@ -55,6 +59,17 @@ namespace Calmelia.CanSnifferFormula.Tests
             item.CalculateValue();
             Assert.False(item.CurrentModule.Error);
             Assert.Equal(new byte[] { 0x05, 0x00, 0xAB }, ((FrameCanData)item.FormulaValueItem.Value).Data);
+        }
+
+        [Fact]
+        public void InputsWithoutOutputVariableKeepTheTemplate()
+        {
+            FormulaInputItem input = new FormulaInputItem { Header = "7FF", Data = "AB" };
+            input.AddVariable(new UserVariableConfig { Name = "v", Mode = UserVariableConfig.VariableModes.UserInput, Value = 1.0 });
+            FormulaTransmitFrameCalculationItem item = new FormulaTransmitFrameCalculationItem(input);
+
+            Assert.True(item.CalculateValue());
+            Assert.Equal(new byte[] { 0xAB }, ((FrameCanData)item.FormulaValueItem.Value).Data);
         }
     }
 }
