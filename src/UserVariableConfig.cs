@@ -49,10 +49,10 @@ namespace Calmelia.CanSnifferFormula
         /// </summary>
         private EndianEnum endian;
         private object value;
-        private VariableModes variableType;
+        private VariableModes mode;
         private string comment;
         private string additionalInfo;
-        private object defualtValue;
+        private object defaultValue;
         public UserVariableConfig()
         {
             
@@ -69,7 +69,7 @@ namespace Calmelia.CanSnifferFormula
             this.startBit=userVariableConfig.startBit;
             this.type=userVariableConfig.type;
             this.name=userVariableConfig.name;
-            this.variableType = userVariableConfig.variableType;
+            this.mode = userVariableConfig.mode;
             this.additionalInfo = userVariableConfig.additionalInfo;
         }
         #region INotifyPropertyChanged Members
@@ -118,8 +118,8 @@ namespace Calmelia.CanSnifferFormula
         }
         public VariableModes Mode
         {
-            get { return this.variableType; }
-            set { this.variableType = value; NotifyPropertyChange("Mode"); }
+            get { return this.mode; }
+            set { this.mode = value; NotifyPropertyChange("Mode"); }
         }
         
         /// <summary>
@@ -154,8 +154,8 @@ namespace Calmelia.CanSnifferFormula
 
         public object DefaultValue
         {
-            get { return this.defualtValue; }
-            set { this.defualtValue = value; NotifyPropertyChange("DefaultValue"); }
+            get { return this.defaultValue; }
+            set { this.defaultValue = value; NotifyPropertyChange("DefaultValue"); }
         }
     }
 }
