@@ -67,7 +67,7 @@ namespace Calmelia.CanSnifferFormula
             return true;
         }
 
-        public FormulaTransmitFrameCalculationItem.CalculationModule CurrentModule
+        public CalculationModule CurrentModule
         {
             get
             {
@@ -89,15 +89,15 @@ namespace Calmelia.CanSnifferFormula
                 // template untouched.
                 if ((item.Value.GetType().IsPrimitive && item.Value is IConvertible && item.Value is IComparable))
                 {
-                    Type BoundaryClass;
+                    Type boundaryType;
                     // The type map gives a CLR type whose static MinValue and MaxValue fields
                     // define the allowed range.
-                    UserVariableConfig.types.TryGetValue(item.Type, out BoundaryClass);
+                    UserVariableConfig.types.TryGetValue(item.Type, out boundaryType);
                     // An out-of-range value is replaced by 0.0 rather than clipped, and the
                     // variable itself keeps that 0.0. Example: for type Byte, 300.0 compares above
                     // 255 converted to double, so 0 is written.
-                    if ((item.Value as IComparable).CompareTo(Convert.ChangeType(BoundaryClass.GetField("MinValue").GetValue(null), item.Value.GetType())) < 0 ||
-                        (item.Value as IComparable).CompareTo(Convert.ChangeType(BoundaryClass.GetField("MaxValue").GetValue(null), item.Value.GetType())) > 0)
+                    if ((item.Value as IComparable).CompareTo(Convert.ChangeType(boundaryType.GetField("MinValue").GetValue(null), item.Value.GetType())) < 0 ||
+                        (item.Value as IComparable).CompareTo(Convert.ChangeType(boundaryType.GetField("MaxValue").GetValue(null), item.Value.GetType())) > 0)
                         item.Value = 0.0;
                     // Each case converts the value to the target type and takes its bytes;
                     // BitConverter returns them in the machine's byte order.
@@ -146,12 +146,12 @@ namespace Calmelia.CanSnifferFormula
                     // A negative or reversed range writes nothing for this variable.
                     if (item.StartBit >= 0 && item.EndBit >= 0 && item.StartBit <= item.EndBit)
                     {
-                        int lastByteBitLenght;
+                        int lastByteBitLength;
                         // When binary data gets a bit range that is not a whole number of bytes
                         // and is shorter than the value, the encoded string is cut to fit: the
                         // whole bytes plus only the lowest bits of the next byte. Hexadecimal data
                         // is placed by character and never cut.
-                        if (numberSystem == NumberSystems.Binary && (lastByteBitLenght = (item.EndBit - item.StartBit + 1) % 8) != 0 && tmp.Length > (item.EndBit - item.StartBit + 1) / 8)
+                        if (numberSystem == NumberSystems.Binary && (lastByteBitLength = (item.EndBit - item.StartBit + 1) % 8) != 0 && tmp.Length > (item.EndBit - item.StartBit + 1) / 8)
                         {
                             // Little-endian keeps the leading whole bytes and appends the low bits
                             // of the byte after them. Example: range 4..15 is 12 bits, and
@@ -160,14 +160,14 @@ namespace Calmelia.CanSnifferFormula
                             if (item.Endian == EndianEnum.LittleEndian)
                             {
                                 string lastByteBinary = Convert.ToString(tmp[(item.EndBit - item.StartBit + 1) / 8], 2).PadLeft(8, '0');
-                                tmpValueString = tmpValueString.Substring(0, 8 * ((item.EndBit - item.StartBit + 1) / 8)) + lastByteBinary.Substring(8 - lastByteBitLenght, lastByteBitLenght);
+                                tmpValueString = tmpValueString.Substring(0, 8 * ((item.EndBit - item.StartBit + 1) / 8)) + lastByteBinary.Substring(8 - lastByteBitLength, lastByteBitLength);
                             }
                             else
                             {
                                 // Big-endian puts the low bits of the byte before the last whole
                                 // bytes first, followed by those whole bytes.
                                 string firstByteBinary = Convert.ToString(tmp[tmp.Length - 1 - (item.EndBit - item.StartBit + 1) / 8], 2).PadLeft(8, '0');
-                                tmpValueString = firstByteBinary.Substring(8 - lastByteBitLenght, lastByteBitLenght) + tmpValueString.Substring(8 * (tmp.Length - (item.EndBit - item.StartBit + 1) / 8), 8 * ((item.EndBit - item.StartBit + 1) / 8));
+                                tmpValueString = firstByteBinary.Substring(8 - lastByteBitLength, lastByteBitLength) + tmpValueString.Substring(8 * (tmp.Length - (item.EndBit - item.StartBit + 1) / 8), 8 * ((item.EndBit - item.StartBit + 1) / 8));
                             }
                         }
                         // Characters are copied one by one from StartBit. Positions past the end
