@@ -8,7 +8,6 @@
  */
 using System;
 using System.ComponentModel;
-using CSL = OblaLia.CommunicationClassLibrary;
 using Calmelia.CanSnifferModel;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
