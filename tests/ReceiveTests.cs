@@ -1,5 +1,5 @@
 /*
- * Tests of the receive jobs through ReceiveFormulaManager with the library's comparer and
+ * Tests of receiving through ReceiveFormulaManager with the library's comparer and
  * interpreter factories: matching, decoding, editing, managing the set and compiling formulas.
  */
 using System;

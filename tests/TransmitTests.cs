@@ -1,5 +1,5 @@
 /*
- * Tests of the transmit job: frames built by FormulaTransmitFrameCalculationItem from typed values.
+ * Tests of transmitting: frames built by FormulaTransmitFrameCalculationItem from typed values.
  */
 using Calmelia.CanSnifferFormula;
 using Calmelia.CanSnifferModel;
